@@ -1,0 +1,201 @@
+using Component.GIS;
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Component.Comm;
+using System.Collections.Generic;
+
+namespace RTKBase.Ntrip
+{
+    class NtripClient
+    {
+        private readonly string _user, _password;
+        private CommAdapter _commAdapter;
+        private int _rcvLen;
+        private byte[] _rcvBuf = new byte[1024];
+        private bool _isRtcmReady;
+        public NtripClient(string serverIp, int serverPort, string user, string pwd, string localIp = null)
+        {
+            if (!IPAddress.TryParse(serverIp,out IPAddress ip))
+            {
+                ip = IPAddress.Parse(DnsGetIp(serverIp));
+                serverIp = ip.ToString();
+            }
+            
+            _user = user;
+            _password = pwd;
+
+            string cmd = $"TCPC:{serverIp}:{serverPort}";
+            if(!string.IsNullOrEmpty(localIp))
+            {
+                cmd = $"TCPC:{localIp}:{serverIp}:{serverPort}";
+            }
+            _commAdapter = CommFactory.Create(cmd);
+            if (_commAdapter != null)
+            {
+                _commAdapter.ReceivedEvent += OnReceivedEvent;
+            }
+            Trace.WriteLine(cmd);
+        }
+
+        public delegate void ReceivedHandler(byte[] data, int count);
+        public event ReceivedHandler ReceivedEvent;
+
+        private void OnReceivedEvent(CommAdapter sender, byte[] data, int count)
+        {
+            if (count == 0)
+                return;
+            if(_isRtcmReady)
+            {
+                ReceivedEvent?.Invoke(data, count);
+            }
+            else
+            {
+                if (_rcvLen + count > _rcvBuf.Length)
+                {
+                    Array.Resize(ref _rcvBuf, Math.Max(_rcvBuf.Length * 2, _rcvLen + count));
+                }
+                for (int i = 0; i < count; i++)
+                {
+                    _rcvBuf[_rcvLen++] = data[i];
+                }
+            }
+        }
+
+        private static string DnsGetIp(string domainIp)
+        {
+            if (domainIp.Contains(".com"))
+            {
+                IPHostEntry ipHostmasterName = Dns.GetHostEntry(domainIp); //根据域名获得IP地址 
+
+                if (ipHostmasterName.AddressList.Length == 0)
+                {
+                    return null;
+                }
+
+                return ipHostmasterName.AddressList[0].ToString();
+            }
+            else
+            {
+                return domainIp;
+            }
+        }
+
+        // 发送rtcm数据请求
+        internal void RequestRtcmData(string mountPoint, AbsPos pos)
+        {
+            int tryCount = 0;
+            _commAdapter.Open();
+            string result;
+            while (true)
+            {
+                result = SentAndReceive(HeaderForRtcmData(mountPoint));
+                if (result.Contains("ICY 200 OK") && tryCount < 3)
+                {
+                    Trace.WriteLine("Ntrip服务联机认证成功");
+
+                    var req = AssembleRtcmDataReq(pos);
+                    Trace.WriteLine(req);
+                    _commAdapter.Write(req);
+                    _isRtcmReady = true;
+                    return;
+                }
+                else
+                {
+                    if (tryCount++ > 3)
+                        break;
+                    Thread.Sleep(1000);
+                }
+            }
+            Trace.WriteLine("未能接收到正确返回结果:" + result);
+        }
+
+        public List<Mountpoint> GetMountpoint()
+        {
+            List<Mountpoint> listMountpoint = new List<Mountpoint>();
+            _commAdapter.Open();
+            string source;
+            source = SentAndReceive(HeaderForSourceTable);
+            if (source.Contains("SOURCETABLE 200 OK"))
+            {
+                var list = source.Split("\r\n");
+                for (int i = 0; i < list.Length; i++)
+                {
+                    if (list[i].Contains("STR"))
+                    {
+                        Mountpoint point = new Mountpoint(list[i]);
+                        listMountpoint.Add(point);
+                    }
+                }
+                return listMountpoint;
+
+            }
+            return null;
+        }
+
+        private string SentAndReceive(string request)
+        {
+            var cmd = Encoding.ASCII.GetBytes(request);
+            string response = string.Empty;
+            if (_commAdapter.IsOpened)
+            {
+                _rcvLen = 0;
+                _commAdapter.Write(cmd, 0, cmd.Length);
+                Thread.Sleep(500);
+                response = Encoding.ASCII.GetString(_rcvBuf, 0, _rcvLen);
+                _rcvLen = 0;
+            }
+
+            string logRequest = Regex.Replace(request, "Authorization: Basic [^\r\n]*", "Authorization: Basic ***");
+            Trace.WriteLine("SND:\r\n" + logRequest + "\r\n RCV:\r\n" + response);
+            return response;
+        }
+
+        private static string HeaderForSourceTable => "GET / HTTP/1.0\r\nUser-Agent: NTRIP GNSSInternetRadio/1.4.10\r\nAccept: */*\r\nConnection: close\r\n\r\n";
+        private string HeaderForRtcmData(string mountpoint)
+        {
+            string header = "GET /" + mountpoint + " HTTP/1.0\r\nUser-Agent: NTRIP GNSSInternetRadio/1.4.10\r\nAccept: */*\r\nConnection: close\r\n";
+            if (_user != null || _password != null)
+                header += "Authorization: Basic " + ToBase64(_user + ":" + _password) + "\r\n";
+            header += "\r\n\r\n";
+            return header;
+        }
+
+        private static string AssembleRtcmDataReq(AbsPos pos)
+        {
+            string time = DateTime.UtcNow.ToString("HHmmss");
+            string latTag = pos.Lat < 0 ? "S" : "N";
+            double lat = double.Parse(GeoUtils.GetAbsPosInfoLat(GeoUtils.AbsPosFormat.NoSplitChar, pos.Lat).TrimEnd("SN".ToCharArray())) * 100;
+            string lonTag = pos.Lng < 0 ? "W" : "E";
+            double lon = double.Parse(GeoUtils.GetAbsPosInfoLng(GeoUtils.AbsPosFormat.NoSplitChar, pos.Lng).TrimEnd("WE".ToCharArray())) * 100;
+            string content = $"GPGGA,{time},{lat},{latTag},{lon},{lonTag},4,10,1,200,M,1,M,8,0";
+            byte xor = CalcXOR(Encoding.ASCII.GetBytes(content));
+            return $"${content}*{xor:X}\r\n";
+        }
+
+        private static byte CalcXOR(byte[] cmd)
+        {
+            byte xor = (byte)(cmd[0] ^ cmd[1]);
+            for (int i = 2; i < cmd.Length; i++)
+            {
+                xor = (byte)(xor ^ cmd[i]);
+            }
+            return xor;
+        }
+
+        private static string ToBase64(string str)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(str);
+            return Convert.ToBase64String(bytes, 0, bytes.Length);
+        }
+
+        public void Close()
+        {
+            _commAdapter.Close();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using MahApps.Metro.Controls;
+using MahApps.Metro.IconPacks;
+using RTKBase;
+using System.IO.Ports;
+
+namespace RTKBase
+{
+    public partial class RTKBaseView : MetroWindow
+    {
+        public RTKBaseView()
+        {
+            InitializeComponent();
+        }
+    
+    }
+}
