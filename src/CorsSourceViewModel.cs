@@ -1,5 +1,4 @@
 using RTKBase.Ntrip;
-using Stylet.Logging;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

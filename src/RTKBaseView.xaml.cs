@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using MahApps.Metro.IconPacks;
 using RTKBase;
 using System.IO.Ports;
 

@@ -8,7 +8,6 @@ using HostShare.UAV;
 using Stylet;
 using StyletIoC;
 using System;
-using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;

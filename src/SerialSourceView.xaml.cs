@@ -1,8 +1,6 @@
 using RTKBase;
 using RTKBase.Ntrip;
-using Component.RTK;
 using System.IO.Ports;
-using MahApps.Metro.IconPacks;
 
 namespace RTKBase
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Stylet;
 using StyletIoC;
-using MahApps.Metro.IconPacks;
 using HostShare;
 
 namespace RTKBase

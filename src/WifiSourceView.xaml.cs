@@ -1,6 +1,4 @@
 using RTKBase.Ntrip;
-using Component.RTK;
-using MahApps.Metro.IconPacks;
 
 namespace RTKBase
 {

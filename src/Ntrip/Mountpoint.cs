@@ -11,7 +11,7 @@ namespace RTKBase.Ntrip
     /// <summary>
     /// 表11 SOURCETABLE 类别3数据流清单使用的参数
     /// </summary>
-    class Mountpoint
+    public class Mountpoint
     {
         /// <summary>
         /// 记录类型类别格式:STR

@@ -81,13 +81,13 @@ namespace RTKBase.Ntrip
 			Digest
 		}
 
-		public List<NtripDataStream> DataStreams;
+		public List<Mountpoint> DataStreams;
 		public List<NtripCaster> Casters;
 		public List<NtripNetwork> Networks;
 	
 		public SourceTable()
 		{
-			DataStreams = new List<NtripDataStream>();
+			DataStreams = new List<Mountpoint>();
 			Casters = new List<NtripCaster>();
 			Networks = new List<NtripNetwork>();
 		}
