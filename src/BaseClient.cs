@@ -59,13 +59,13 @@ namespace RTKBase
             else if (data[0] == CMR_HEADER1 && data[1] == CMR_HEADER2)
             {
                 // CMR branch: a byte sum taken from index 1 up to len-3 is compared, modulo 256,
-                // with the last byte.
+                // with the checksum byte before the closing ETX.
                 int s = 0;
                 for (int i = 1; i < len - 2; i++)
                 {
                     s += data[i];
                 }
-                if (data[len - 1] == s % 256)
+                if (data[len - 2] == s % 256)
                 {
                     return true;
                 }

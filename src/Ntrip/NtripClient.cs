@@ -174,7 +174,7 @@ namespace RTKBase.Ntrip
             double lon = double.Parse(GeoUtils.GetAbsPosInfoLng(GeoUtils.AbsPosFormat.NoSplitChar, pos.Lng).TrimEnd("WE".ToCharArray())) * 100;
             string content = $"GPGGA,{time},{lat},{latTag},{lon},{lonTag},4,10,1,200,M,1,M,8,0";
             byte xor = CalcXOR(Encoding.ASCII.GetBytes(content));
-            return $"${content}*{xor:X}\r\n";
+            return $"${content}*{xor:X2}\r\n";
         }
 
         private static byte CalcXOR(byte[] cmd)
