@@ -221,6 +221,7 @@ namespace RTKBase
             setting.CorsUser = StrUserName;
             setting.CorsPwd = StrPassword;
             setting.LocalIp = SelectedLocalIP;
+            setting.CorsMountpint = SelectedMountPoint;
         }
 
 

@@ -46,6 +46,8 @@ namespace RTKBase
             this.Items.Add(CorsSourceVM);
             this.Items.Add(WifiSourceVM);
             this.Items.Add(SerialSourceVM);
+            SelectedSourceType = AllSourceType[(int)setting.SourceType];
+            DoCmdSourceTypeChanged();
             this.DisplayName = Tr.Get("RTKBase.Text") + "-" + Tr.Get("Setting");
         }
 

@@ -53,7 +53,7 @@ namespace RTKBase.Tests
             Thread.Sleep(300);
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
