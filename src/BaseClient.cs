@@ -142,10 +142,10 @@ namespace RTKBase
                                       set.CorsUser,
                                       set.CorsPwd,
                                       set.LocalIp);
-            _client.RequestRtcmData(set.CorsMountpint, pos);
+            bool ready = _client.RequestRtcmData(set.CorsMountpint, pos);
             // The handler is attached only after the request is sent.
             _client.ReceivedEvent += OnReceiveData;
-            return true;
+            return ready;
         }
 
         public override bool Stop()

@@ -54,12 +54,6 @@ namespace RTKBase
 
         public void Load()
         {
-            // A missing SourceType key leaves the property at its default enum value.
-            var value = ConfigurationManager.AppSettings["RTKBase:SourceType"];
-            if (value != null)
-            {
-                SourceType = (RTKBaseSourceType)Enum.Parse(typeof(RTKBaseSourceType), value);
-            }
             BaseWifiName = ConfigurationManager.AppSettings["RTKBase:BaseWifiName"];
             BaseWifiPwd = ConfigurationManager.AppSettings["RTKBase:BaseWifiPwd"];
             BaseSerialPortName = ConfigurationManager.AppSettings["RTKBase:BaseSerialPortName"];
@@ -70,6 +64,13 @@ namespace RTKBase
             CorsPwd = ConfigurationManager.AppSettings["RTKBase:CorsPwd"];
             CorsMountpint = ConfigurationManager.AppSettings["RTKBase:CorsMountpint"];
             LocalIp = ConfigurationManager.AppSettings["RTKBase:LocalIp"];
+            // A missing SourceType key leaves the property at its default enum value. It is read last, so an
+            // unknown name throws only after the other keys are loaded, and SaveDefault keeps them.
+            var value = ConfigurationManager.AppSettings["RTKBase:SourceType"];
+            if (value != null)
+            {
+                SourceType = (RTKBaseSourceType)Enum.Parse(typeof(RTKBaseSourceType), value);
+            }
         }
 
         public void Save()

@@ -237,7 +237,7 @@ namespace RTKBase
             }
 
             var admin = _container.Get<UAVAdmin>();
-            if (admin.CurrUAV?.IsConnected == false)
+            if (admin.CurrUAV?.IsConnected != true)
             {
                 StrMsg += $"[E]:{Tr.Get("IsNotConnected")}\r\n";
                 return;

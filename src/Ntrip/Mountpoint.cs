@@ -126,9 +126,10 @@ namespace RTKBase.Ntrip
                     continue;
                 Dictionary<string, int> rateBytes = new Dictionary<string, int>();
                 var str = "\\((\\w+)\\)";
-                string mode = item.Substring(0, item.IndexOf("(") - 0);
+                // 未给出速率的电文类型记为0
+                string mode = item.Contains("(") ? item.Substring(0, item.IndexOf("(") - 0) : item;
                 Match m = Regex.Match(item, str, RegexOptions.IgnoreCase);
-                rateBytes.Add(mode, Convert.ToInt32(m.Groups[1].Value));
+                rateBytes.Add(mode, m.Success ? Convert.ToInt32(m.Groups[1].Value) : 0);
                 this.DataRate.Add(rateBytes);
             }
             this.CarrierPhase = (CarrierPhaseData) Enum.Parse(typeof(CarrierPhaseData), strCategory[5]);
@@ -142,7 +143,7 @@ namespace RTKBase.Ntrip
             this.StreamName = strCategory[13];
             this.Compress = strCategory[14];
             this.Access = Convert.ToChar(strCategory[15]);
-            this.N = (strCategory[16] == "0");
+            this.N = (strCategory[16] == "Y");
             this.Rate = Convert.ToInt32(strCategory[17]);
         }
     }

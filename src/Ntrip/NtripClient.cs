@@ -17,6 +17,7 @@ namespace RTKBase.Ntrip
         private CommAdapter _commAdapter;
         private int _rcvLen;
         private byte[] _rcvBuf = new byte[1024];
+        private readonly object _rcvLock = new object();
         private bool _isRtcmReady;
         public NtripClient(string serverIp, int serverPort, string user, string pwd, string localIp = null)
         {
@@ -53,7 +54,7 @@ namespace RTKBase.Ntrip
             {
                 ReceivedEvent?.Invoke(data, count);
             }
-            else
+            else lock (_rcvLock)
             {
                 if (_rcvLen + count > _rcvBuf.Length)
                 {
@@ -68,7 +69,7 @@ namespace RTKBase.Ntrip
 
         private static string DnsGetIp(string domainIp)
         {
-            if (domainIp.Contains(".com"))
+            if (!IPAddress.TryParse(domainIp, out _))
             {
                 IPHostEntry ipHostmasterName = Dns.GetHostEntry(domainIp); //根据域名获得IP地址 
 
@@ -77,7 +78,8 @@ namespace RTKBase.Ntrip
                     return null;
                 }
 
-                return ipHostmasterName.AddressList[0].ToString();
+                // TCPC命令以':'分隔,只能使用IPv4地址
+                return Array.Find(ipHostmasterName.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString();
             }
             else
             {
@@ -86,7 +88,7 @@ namespace RTKBase.Ntrip
         }
 
         // 发送rtcm数据请求
-        internal void RequestRtcmData(string mountPoint, AbsPos pos)
+        internal bool RequestRtcmData(string mountPoint, AbsPos pos)
         {
             int tryCount = 0;
             _commAdapter.Open();
@@ -94,7 +96,7 @@ namespace RTKBase.Ntrip
             while (true)
             {
                 result = SentAndReceive(HeaderForRtcmData(mountPoint));
-                if (result.Contains("ICY 200 OK") && tryCount < 3)
+                if (result.Contains("ICY 200 OK"))
                 {
                     Trace.WriteLine("Ntrip服务联机认证成功");
 
@@ -102,7 +104,7 @@ namespace RTKBase.Ntrip
                     Trace.WriteLine(req);
                     _commAdapter.Write(req);
                     _isRtcmReady = true;
-                    return;
+                    return true;
                 }
                 else
                 {
@@ -112,6 +114,7 @@ namespace RTKBase.Ntrip
                 }
             }
             Trace.WriteLine("未能接收到正确返回结果:" + result);
+            return false;
         }
 
         public List<Mountpoint> GetMountpoint()
@@ -125,7 +128,7 @@ namespace RTKBase.Ntrip
                 var list = source.Split("\r\n");
                 for (int i = 0; i < list.Length; i++)
                 {
-                    if (list[i].Contains("STR"))
+                    if (list[i].StartsWith("STR;"))
                     {
                         Mountpoint point = new Mountpoint(list[i]);
                         listMountpoint.Add(point);
@@ -143,11 +146,17 @@ namespace RTKBase.Ntrip
             string response = string.Empty;
             if (_commAdapter.IsOpened)
             {
-                _rcvLen = 0;
+                lock (_rcvLock) _rcvLen = 0;
                 _commAdapter.Write(cmd, 0, cmd.Length);
-                Thread.Sleep(500);
-                response = Encoding.ASCII.GetString(_rcvBuf, 0, _rcvLen);
-                _rcvLen = 0;
+                // 最多等待3秒,直到收到一整行回复;源列表须收到ENDSOURCETABLE
+                for (int t = 0; t < 30; t++)
+                {
+                    Thread.Sleep(100);
+                    lock (_rcvLock) response = Encoding.ASCII.GetString(_rcvBuf, 0, _rcvLen);
+                    if (response.Contains("\r\n") && (!response.StartsWith("SOURCETABLE") || response.Contains("ENDSOURCETABLE")))
+                        break;
+                }
+                lock (_rcvLock) _rcvLen = 0;
             }
 
             string logRequest = Regex.Replace(request, "Authorization: Basic [^\r\n]*", "Authorization: Basic ***");

@@ -2,6 +2,11 @@ using Component.GIS;
 using RTKBase.Ntrip;
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace RTKBase.Tests
@@ -60,27 +65,56 @@ namespace RTKBase.Tests
         }
 
         [Fact]
-        public void CorsSourceWithAnEmptySettingDoesNotStart()
+        public void CorsSourceWithAnEmptySettingOrARejectedLoginDoesNotStart()
         {
             SaveCorsSetting("127.0.0.1", 2101, "");
             Assert.False(new BaseClientCors().Start(new AbsPos()));
+
+            using var caster = new Str2StrCaster();
+            SaveCorsSetting("127.0.0.1", caster.Port, "wrong");
+            var source = new BaseClientCors();
+            Assert.False(source.Start(new AbsPos()));
+            source.Stop();
         }
 
         [Fact]
         public void MountPointsAreReadFromTheCasterSourceTable()
         {
             using var caster = new Str2StrCaster();
-            var client = new NtripClient("127.0.0.1", caster.Port, Str2StrCaster.User, Str2StrCaster.Password, null);
+            var client = new NtripClient("localhost", caster.Port, Str2StrCaster.User, Str2StrCaster.Password, null);
             var point = Assert.Single(client.GetMountpoint());
             client.Close();
 
             Assert.Equal("RTCM32_GGB", point.Name);
             Assert.Equal(1, point.DataRate[0]["1004"]);
             Assert.Equal(10, point.DataRate[1]["1005"]);
+            Assert.Equal(0, point.DataRate[2]["1077"]);
             Assert.Equal(CarrierPhaseData.DoubleFrequency, point.CarrierPhase);
             Assert.Equal(31, point.Lat);
             Assert.Equal(121, point.Lng);
             Assert.Equal('B', point.Access);
+        }
+
+        [Fact]
+        public void SourceTableSlowerThanHalfASecondIsReadWhole()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var caster = Task.Run(() =>
+            {
+                using var socket = listener.AcceptSocket();
+                socket.Receive(new byte[1024]);
+                socket.Send(Encoding.ASCII.GetBytes("SOURCETABLE 200 OK\r\n\r\nSTR;SLOW;RTCM 3.2;RTCM 3.2;1004(1)"));
+                Thread.Sleep(700);
+                socket.Send(Encoding.ASCII.GetBytes(";2;GPS;NET;CHN;31.00;121.00;1;0;sNTRIP;none;B;N;2400\r\nENDSOURCETABLE\r\n"));
+            });
+            var client = new NtripClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, null, null, null);
+            var points = client.GetMountpoint();
+            client.Close();
+            caster.Wait();
+            listener.Stop();
+
+            Assert.Equal("SLOW", Assert.Single(points).Name);
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace RTKBase.Tests
             start.ArgumentList.Add("-in");
             start.ArgumentList.Add($"tcpsvr://:{inputPort}");
             start.ArgumentList.Add("-out");
-            start.ArgumentList.Add($"ntripc://{User}:{Password}@:{Port}/{MountPoint}:RTCM 3.2;RTCM 3.2;1004(1),1005(10);2;GPS+BDS;NET;CHN;31.00;121.00;1;0;sNTRIP;none;B;N;2400");
+            start.ArgumentList.Add($"ntripc://{User}:{Password}@:{Port}/{MountPoint}:RTCM 3.2;RTCM 3.2;1004(1),1005(10),1077;2;GPS+BDS;NET;CHN;31.00;121.00;1;0;sNTRIP;none;B;N;2400");
             _process = Process.Start(start);
             _process.ErrorDataReceived += delegate { };
             _process.BeginErrorReadLine();
