@@ -126,8 +126,8 @@ namespace RTKBase
             DisplayName = Tr.Get("RTKBase.Text");
 
             // 2.设置RTCM3.2数据源
-            var v1 = _container.Get<SettingViewModel>();
-            StrStatus1 = Tr.Get("RTKBaseType") + "：" + v1.SelectedSourceType;
+            var settingVM = _container.Get<SettingViewModel>();
+            StrStatus1 = Tr.Get("RTKBaseType") + "：" + settingVM.SelectedSourceType;
 
             _container.Get<IEventAggregator>().Subscribe(this);
 

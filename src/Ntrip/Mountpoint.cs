@@ -95,7 +95,7 @@ namespace RTKBase.Ntrip
         /// <summary>
         /// Y/N
         /// </summary>
-        public bool N { get; private set; }
+        public bool Fee { get; private set; }
 
         /// <summary>
         /// 预期的比特率N/A
@@ -143,7 +143,7 @@ namespace RTKBase.Ntrip
             this.StreamName = strCategory[13];
             this.Compress = strCategory[14];
             this.Access = Convert.ToChar(strCategory[15]);
-            this.N = (strCategory[16] == "Y");
+            this.Fee = (strCategory[16] == "Y");
             this.Rate = Convert.ToInt32(strCategory[17]);
         }
     }

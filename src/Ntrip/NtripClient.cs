@@ -71,15 +71,15 @@ namespace RTKBase.Ntrip
         {
             if (!IPAddress.TryParse(domainIp, out _))
             {
-                IPHostEntry ipHostmasterName = Dns.GetHostEntry(domainIp); //根据域名获得IP地址 
+                IPHostEntry ipHostEntry = Dns.GetHostEntry(domainIp); //根据域名获得IP地址 
 
-                if (ipHostmasterName.AddressList.Length == 0)
+                if (ipHostEntry.AddressList.Length == 0)
                 {
                     return null;
                 }
 
                 // TCPC命令以':'分隔,只能使用IPv4地址
-                return Array.Find(ipHostmasterName.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString();
+                return Array.Find(ipHostEntry.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString();
             }
             else
             {
