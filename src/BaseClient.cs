@@ -81,7 +81,7 @@ namespace RTKBase
         protected void OnReceiveData(byte[] data, int count)
         {
             ReceivedCount += count;
-            if (!IsValidCorrectData(data, (int)count))
+            if (!IsValidCorrectData(data, count))
             {
                 return;
             }
@@ -170,9 +170,8 @@ namespace RTKBase
         public override bool Start(AbsPos pos)
         {
             var set = new RTKBaseSetting();
-            string comArgs;
             // Connection string for CommFactory: port:baud:parity:data bits:stop bits:flow:DTR.
-            comArgs = set.BaseSerialPortName + ":" + set.BaseSerialPortBaudRate + ":" + "NONE" + ":" + "8" + ":" + "1" + ":NONE:" + "DTR";
+            string comArgs = set.BaseSerialPortName + ":" + set.BaseSerialPortBaudRate + ":" + "NONE" + ":" + "8" + ":" + "1" + ":NONE:" + "DTR";
             _comAdapter = CommFactory.Create(comArgs);
             if (_comAdapter == null)
             {
@@ -226,7 +225,7 @@ namespace RTKBase
             _comAdapter.ReceivedEvent -= OnDataReceived;
             _comAdapter.Close();
             // Reports failure if the adapter still says it is open after Close.
-            return _comAdapter.IsOpened ? false : true;
+            return !_comAdapter.IsOpened;
         }
     }
 

@@ -160,7 +160,7 @@ namespace RTKBase
             // 获取本机的IP地址
             var ipHosts = Dns.GetHostEntry(Dns.GetHostName());
             // Only IPv4 addresses are offered as local addresses.
-            IEnumerable<string> ips = from ip in ipHosts.AddressList.ToList() where ip.AddressFamily == AddressFamily.InterNetwork select ip.ToString();
+            IEnumerable<string> ips = from ip in ipHosts.AddressList where ip.AddressFamily == AddressFamily.InterNetwork select ip.ToString();
             LocalIPs = new ObservableCollection<string>(ips);
             StrServerAddr = setting.CorsServerAddr;
             // If the saved local address is not present on this machine, the first one found is

@@ -216,7 +216,7 @@ namespace RTKBase
                         plink.SendCmdRtcmUpdate(data);
                         // SendCount counts bytes handed to the link, not bytes the aircraft
                         // confirmed.
-                        _baseClient.SendCount += (int)data.Length;
+                        _baseClient.SendCount += data.Length;
                     }
                 }
             }

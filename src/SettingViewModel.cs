@@ -35,7 +35,7 @@ namespace RTKBase
         public SerialSourceViewModel SerialSourceVM { get { return _serialSourceVM; } set { if (Equals(_serialSourceVM, value)) return; _serialSourceVM = value; NotifyOfPropertyChange(() => SerialSourceVM); } }
         private SerialSourceViewModel _serialSourceVM;
 
-        public SettingViewModel(IContainer container, IWindowManager winManager) :base()
+        public SettingViewModel(IContainer container, IWindowManager winManager)
         {
             _winManager = winManager;
             _container = container;

@@ -127,7 +127,7 @@ namespace RTKBase.Ntrip
                 Dictionary<string, int> rateBytes = new Dictionary<string, int>();
                 var str = "\\((\\w+)\\)";
                 // 未给出速率的电文类型记为0
-                string mode = item.Contains("(") ? item.Substring(0, item.IndexOf("(") - 0) : item;
+                string mode = item.Contains("(") ? item.Substring(0, item.IndexOf("(")) : item;
                 Match m = Regex.Match(item, str, RegexOptions.IgnoreCase);
                 rateBytes.Add(mode, m.Success ? Convert.ToInt32(m.Groups[1].Value) : 0);
                 this.DataRate.Add(rateBytes);

@@ -121,8 +121,7 @@ namespace RTKBase.Ntrip
         {
             List<Mountpoint> listMountpoint = new List<Mountpoint>();
             _commAdapter.Open();
-            string source;
-            source = SentAndReceive(HeaderForSourceTable);
+            string source = SentAndReceive(HeaderForSourceTable);
             if (source.Contains("SOURCETABLE 200 OK"))
             {
                 var list = source.Split("\r\n");
