@@ -69,22 +69,15 @@ namespace RTKBase.Ntrip
 
         private static string DnsGetIp(string domainIp)
         {
-            if (!IPAddress.TryParse(domainIp, out _))
-            {
-                IPHostEntry ipHostEntry = Dns.GetHostEntry(domainIp); //根据域名获得IP地址 
+            IPHostEntry ipHostEntry = Dns.GetHostEntry(domainIp); //根据域名获得IP地址 
 
-                if (ipHostEntry.AddressList.Length == 0)
-                {
-                    return null;
-                }
-
-                // TCPC命令以':'分隔,只能使用IPv4地址
-                return Array.Find(ipHostEntry.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString();
-            }
-            else
+            if (ipHostEntry.AddressList.Length == 0)
             {
-                return domainIp;
+                return null;
             }
+
+            // TCPC命令以':'分隔,只能使用IPv4地址
+            return Array.Find(ipHostEntry.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString();
         }
 
         // 发送rtcm数据请求
